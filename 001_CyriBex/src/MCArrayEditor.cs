@@ -139,7 +139,8 @@ namespace CyriBex
 
 			for(byte i=0;i<4;i++)
 			{
-				Int += (int)(Array[NumArr]*Math.Pow(256,i));
+				// Through uint, so a top byte of 0x80 or more wraps to a negative value.
+				Int += (int)(uint)(Array[NumArr]*Math.Pow(256,i));
 				if(EndianData)
 					NumArr -= 1;
 				else

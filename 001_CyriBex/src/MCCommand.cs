@@ -19,8 +19,8 @@ namespace CyriBex
 		public MCCommand(MCArrayEditor Array,string YcpIp,string YppIp)
 		{
 			ArrayEditor=Array;
-			YcpIPAddr=YcpIp;
-			YppIPAddr=YppIp;
+			YcpIPAddr=YcpIp ?? YcpIPAddr;
+			YppIPAddr=YppIp ?? YppIPAddr;
 			Initialize();
 		}
 

@@ -392,7 +392,7 @@ namespace NorbeVel.PP_SDK
             {
                 foreach (FormBase ff in m_FormsToCloseList)
                 {
-                    FormClose_delegate fcd = new FormClose_delegate(ff.Dlose);
+                    FormClose_delegate fcd = new FormClose_delegate(ff.Close);
                     // Invoke marshals the close onto the form's UI thread and blocks the poller
                     // until it returns.
                     ff.Invoke(fcd);
