@@ -315,8 +315,10 @@ namespace NorbeVel.PP_SDK
 
 						if (IsValidValue(type, value))
 						{
-							// (int) drops the fraction, so 3.7 is stored as 3, and -3.7 as -3.
-							robot.YppSetVarData((ushort)type, (ushort)index, (int)value);
+							// (int) drops the fraction, so 3.7 is stored as 3, and -3.7 as -3. R
+							// variables go as the float's bit pattern, the way Read reads them back.
+							robot.YppSetVarData((ushort)type, (ushort)index, type == PollType.R
+								? BitConverter.ToInt32(BitConverter.GetBytes(value), 0) : (int)value);
 						}
 						else
 						{
