@@ -22,12 +22,9 @@ namespace Tests
                 PP_Interface.noOfVar[(int)type] = 10;
         }
 
-        /// <summary>A new folder, named as on the pendant: backslashes, ending in one.</summary>
-        public static string PendantFolder()
+        private static string PendantFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "PP" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper());
-            Directory.CreateDirectory(dir);
-            return dir.Replace('/', '\\') + "\\";
+            return Sdk.PendantFolder() + "\\";
         }
 
         [Fact]

@@ -191,6 +191,7 @@ namespace Tests
         {
             Form main = sdk.MainForm;
             Form other = new Form();
+            Sdk.ShowOnOwnThread(main, f => Application.Run(f));
             main.Invoke((Action)(() => { other.Show(); other.Activate(); main.Enabled = false; }));
             Assert.True(Eventually(() => Form.ActiveForm == other));
             SendWindowMessage(Win32Defs.WM_ACTIVATE, 0);
@@ -209,6 +210,7 @@ namespace Tests
             SendWindowMessage(Win32Defs.WM_SETFOCUS, 0);
             Assert.True(Eventually(() => main.Focused));
 
+            main.Invoke((Action)other.Close);
             SendWindowMessage(Win32Defs.WM_CLOSE, 0);
             Assert.True(main.IsDisposed);
         }

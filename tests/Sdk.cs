@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using LicServer;
@@ -16,7 +17,9 @@ namespace Tests
 
     /// <summary>
     /// The SDK joined as the example joins it, with the controller and pendant host stand-ins.
-    /// PP_Interface and Input are singletons, so they are made once, here.
+    /// PP_Interface and Input are singletons, so they are made once, here. The main form is shown
+    /// only by the test of the window messages: under Mono a form left running on another UI
+    /// thread keeps the focus from the dialogs.
     /// </summary>
     public class Sdk
     {
@@ -39,7 +42,6 @@ namespace Tests
             Pp.ReceivedMsg += Input.HandleDataFromPP;
             FileDialogPP.KeypadInputRequest += Pp.SendKeypadActivation;
             Input.SendingGeneralData += FileDialogPP.KeypadRet_Handler;
-            ShowOnOwnThread(MainForm, f => Application.Run(f));
         }
 
         /// <summary>
@@ -55,6 +57,14 @@ namespace Tests
             ui.Start();
             Assert.True(shown.WaitOne(10000), "form not shown");
             return ui;
+        }
+
+        /// <summary>A new folder, named as on the pendant: upper case, backslashes, no trailing one.</summary>
+        public static string PendantFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "PP" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper());
+            Directory.CreateDirectory(dir);
+            return dir.Replace('/', '\\');
         }
 
         /// <summary>Collects what Input passes on to the applications while it runs.</summary>

@@ -493,7 +493,8 @@ namespace NorbeVel.PP_SDK
 
             for (int i = 0; i < s.Length; ++i)
             {
-                fi[i] = m_directoryInfo.GetFiles(s[i]);
+                // An empty expression (no filter set) admits no file; Mono's GetFiles refuses it.
+                fi[i] = s[i].Length == 0 ? new FileInfo[0] : m_directoryInfo.GetFiles(s[i]);
                 count += fi[i].Length;
             }
 

@@ -215,6 +215,8 @@ namespace NorbeVel.PP_SDK
             // Stored before the dialog opens because the click and key handlers use it to decide
             // which result each button means.
             m_exemplar.buttons = buttons;
+            // The default button is made the ActiveControl, which has the focus once the dialog
+            // is open; Focus() on a control of a hidden form does nothing.
             switch (buttons)  // handle the correct count of buttons
             {
                 case MessageBoxButtons.AbortRetryIgnore:
@@ -231,13 +233,13 @@ namespace NorbeVel.PP_SDK
                     switch (defBtn)
                     { 
                         case MessageBoxDefaultButton.Button1:
-                            m_exemplar.btn1.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn1;
                             break;
                         case MessageBoxDefaultButton.Button2:
-                            m_exemplar.btn2.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn2;
                             break;
                         case MessageBoxDefaultButton.Button3:
-                            m_exemplar.btn3.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn3;
                             break;
                     }
                     break;
@@ -248,7 +250,7 @@ namespace NorbeVel.PP_SDK
                     m_exemplar.btn3.Visible = false;
                     m_exemplar.btn12.Visible = false;
                     m_exemplar.btn23.Visible = false;
-                    m_exemplar.btn2.Focus();
+                    m_exemplar.ActiveControl = m_exemplar.btn2;
                     break;
                 case MessageBoxButtons.OKCancel:
                     m_exemplar.btn12.Text = "OK";
@@ -263,10 +265,10 @@ namespace NorbeVel.PP_SDK
                     switch (defBtn)
                     {
                         case MessageBoxDefaultButton.Button1:
-                            m_exemplar.btn12.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn12;
                             break;
                         case MessageBoxDefaultButton.Button2:
-                            m_exemplar.btn23.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn23;
                             break;
                     }
                     break;
@@ -281,10 +283,10 @@ namespace NorbeVel.PP_SDK
                     switch (defBtn)
                     {
                         case MessageBoxDefaultButton.Button1:
-                            m_exemplar.btn12.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn12;
                             break;
                         case MessageBoxDefaultButton.Button2:
-                            m_exemplar.btn23.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn23;
                             break;
                     }
                     break;
@@ -299,10 +301,10 @@ namespace NorbeVel.PP_SDK
                     switch (defBtn)
                     {
                         case MessageBoxDefaultButton.Button1:
-                            m_exemplar.btn12.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn12;
                             break;
                         case MessageBoxDefaultButton.Button2:
-                            m_exemplar.btn23.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn23;
                             break;
                     }
                     break;
@@ -318,13 +320,13 @@ namespace NorbeVel.PP_SDK
                     switch (defBtn)
                     {
                         case MessageBoxDefaultButton.Button1:
-                            m_exemplar.btn1.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn1;
                             break;
                         case MessageBoxDefaultButton.Button2:
-                            m_exemplar.btn2.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn2;
                             break;
                         case MessageBoxDefaultButton.Button3:
-                            m_exemplar.btn3.Focus();
+                            m_exemplar.ActiveControl = m_exemplar.btn3;
                             break;
                     }
                     break;
