@@ -228,7 +228,8 @@ namespace Tests
             SaveFileDialogPP dialog = Dialog(top, out result);
             Choose(dialog, "C.JBI");
             Click(Open<MessageBoxPP>(), "btn2");
-            Assert.False(result.Wait(500));
+            Thread.Sleep(500);
+            Assert.False(result.IsCompleted);
             Choose(dialog, "C.JBI");
             Click(Open<MessageBoxPP>(), "btn1");
             Assert.Equal(DialogResult.OK, Closed(result));
