@@ -69,8 +69,7 @@ namespace Tests
             sdk.Pp.SendKeyMask(mask);
             Assert.Equal(mask, LastReceived(Win32Defs.UIF2PPCommand.KEY_MASK));
             sdk.Pp.SendKeypadActivation(2, 64, "AB");
-            byte[] keypad = sdk.Host.Received[sdk.Host.Received.Count - 1].Payload;
-            Assert.Equal((uint)Win32Defs.UIF2PPCommand.KEYPAD_CALL, sdk.Host.Received.Last().Command);
+            byte[] keypad = LastReceived(Win32Defs.UIF2PPCommand.KEYPAD_CALL);
             Assert.Equal(8 + 256, keypad.Length);
             Assert.Equal(2, BitConverter.ToInt32(keypad, 0));
             Assert.Equal(64, BitConverter.ToInt32(keypad, 4));
