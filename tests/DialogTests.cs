@@ -170,12 +170,6 @@ namespace Tests
             Click(dialog, "btnOK");
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(25);
-        }
-
         [Fact]
         public void SaveDialogListsFoldersAndFilteredFilesAndMovesBetweenThem()
         {
@@ -185,11 +179,11 @@ namespace Tests
             Assert.Equal(new[] { "\\SUB", "B.JBI", "C.JBI" }, Listed(dialog));
 
             Choose(dialog, "\\SUB");
-            WaitFor(() => Listed(dialog).Length == 2);
+            Sdk.Eventually(() => Listed(dialog).Length == 2);
             Assert.Equal(new[] { "...", "D.JBI" }, Listed(dialog));
             Assert.Equal(top + "\\SUB", dialog.InitialDirectory);
             Choose(dialog, "...");
-            WaitFor(() => Listed(dialog).Length == 3);
+            Sdk.Eventually(() => Listed(dialog).Length == 3);
             Assert.Equal(top, dialog.InitialDirectory);
 
             dialog.Invoke((Action)(() => dialog.FilterIndex = 1));
@@ -213,7 +207,7 @@ namespace Tests
             SaveFileDialogPP dialog = Dialog(top, out result);
             Control name = dialog.Controls["comboFileName"];
             dialog.Invoke((Action)(() => name.Focus()));
-            WaitFor(() => (bool)dialog.Invoke((Func<bool>)(() => name.Focused)));
+            Sdk.Eventually(() => (bool)dialog.Invoke((Func<bool>)(() => name.Focused)));
             dialog.Invoke((Action)(() => name.Text = "NEW.JBI"));
             Press(dialog, '\r');
             Assert.Equal(DialogResult.OK, Closed(result));
@@ -245,9 +239,9 @@ namespace Tests
             SaveFileDialogPP dialog = Dialog(top, out result);
             Control name = dialog.Controls["comboFileName"];
             dialog.Invoke((Action)(() => name.Focus()));
-            WaitFor(() => (bool)dialog.Invoke((Func<bool>)(() => name.Focused)));
+            Sdk.Eventually(() => (bool)dialog.Invoke((Func<bool>)(() => name.Focused)));
             Press(dialog, ' ');
-            WaitFor(() => (string)dialog.Invoke((Func<string>)(() => name.Text)) == "KEYED.JBI");
+            Sdk.Eventually(() => (string)dialog.Invoke((Func<string>)(() => name.Text)) == "KEYED.JBI");
             byte[] call = sdk.Host.Received.Last(r => r.Command == (uint)PP_Controls.Win32Defs.UIF2PPCommand.KEYPAD_CALL).Payload;
             Assert.Equal(2, BitConverter.ToInt32(call, 0));
             Assert.Equal(64, BitConverter.ToInt32(call, 4));

@@ -173,16 +173,10 @@ namespace Tests
             sdk.MainForm.Invoke((Action)(() => MessageWindow.SendMessage(ref m)));
         }
 
-        /// <summary>The window system answers later: asks the main form's thread for up to two seconds.</summary>
+        /// <summary>Asks the main form's thread until the condition holds.</summary>
         private bool Eventually(Func<bool> condition)
         {
-            for (int i = 0; i < 40; i++)
-            {
-                if ((bool)sdk.MainForm.Invoke(condition))
-                    return true;
-                System.Threading.Thread.Sleep(50);
-            }
-            return false;
+            return Sdk.Eventually(() => (bool)sdk.MainForm.Invoke(condition));
         }
 
         [Fact]

@@ -67,6 +67,18 @@ namespace Tests
             return dir.Replace('/', '\\');
         }
 
+        /// <summary>Asks again for up to two and a half seconds: the window system answers later.</summary>
+        public static bool Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                if (condition())
+                    return true;
+                Thread.Sleep(25);
+            }
+            return false;
+        }
+
         /// <summary>Collects what Input passes on to the applications while it runs.</summary>
         public List<GeneralEventData> Collect(Action action)
         {
