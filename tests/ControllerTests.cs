@@ -18,8 +18,6 @@ namespace Tests
         {
             this.sdk = sdk;
             pp = sdk.Pp;
-            foreach (PollType type in new[] { PollType.B, PollType.I, PollType.D, PollType.R })
-                PP_Interface.noOfVar[(int)type] = 10;
         }
 
         private static string PendantFolder()
@@ -47,8 +45,8 @@ namespace Tests
         [Fact]
         public void VariableIndexAndValueOutOfRangeAreRefused()
         {
-            Assert.Throws<ArgumentOutOfRangeException>(() => pp.Read(PollType.B, 10));
-            Assert.Throws<ArgumentOutOfRangeException>(() => pp.Write(PollType.D, 10, 1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => pp.Read(PollType.B, 100));
+            Assert.Throws<ArgumentOutOfRangeException>(() => pp.Write(PollType.D, 100, 1));
             Assert.Throws<ArgumentOutOfRangeException>(() => pp.Write(PollType.B, 5, 256));
             Assert.Throws<ArgumentOutOfRangeException>(() => pp.Write(PollType.I, 5, 32768));
             Assert.Throws<ArgumentOutOfRangeException>(() => pp.Write(PollType.IO, 5, 0.5f));

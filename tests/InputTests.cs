@@ -18,7 +18,6 @@ namespace Tests
         {
             this.sdk = sdk;
             input = sdk.Input;
-            PP_Interface.noOfVar[(int)PollType.D] = 100;
         }
 
         /// <summary>An application's watcher: keeps what GetPollResults gives it at each call.</summary>

@@ -33,6 +33,8 @@ namespace Tests
         public Sdk()
         {
             PP_Interface.LicenseChecked += (sender, args) => Licence.Add(args);
+            foreach (PollType type in new[] { PollType.B, PollType.I, PollType.D, PollType.R })
+                PP_Interface.noOfVar[(int)type] = 100;
             // The refused licence calls Application.Exit on this thread, so it does nothing else.
             Thread start = new Thread(() => Pp = PP_Interface.Exemplar(MainForm, Host.Hwnd, "127.0.0.1", "127.0.0.1"));
             start.Start();

@@ -20,7 +20,7 @@ namespace CyriBex
 		{
 			ArrayEditor=Array;
 			YcpIPAddr=YcpIp ?? YcpIPAddr;
-			YppIPAddr=YppIp ?? YppIPAddr;
+			YppIPAddr=YppIp;
 			Initialize();
 		}
 

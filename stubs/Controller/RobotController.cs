@@ -83,7 +83,16 @@ namespace Stubs
 				Writer reply = new Writer();
 				int result;
 				lock (state)
-					result = Answer(request, reply);
+					try
+					{
+						result = Answer(request, reply);
+					}
+					catch (Exception)
+					{
+						// A real controller answers a request it cannot serve with a failure.
+						reply = new Writer();
+						result = -1;
+					}
 				byte[] packet = new byte[16 + reply.Bytes.Count];
 				Array.Copy(request, packet, 6);
 				Writer header = new Writer();
