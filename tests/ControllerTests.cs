@@ -2,7 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
+using CyriBex;
+using Stubs;
 using NorbeVel.PP_SDK;
 using Xunit;
 
@@ -40,6 +45,43 @@ namespace Tests
             Assert.Equal(1, pp.Read(PollType.IO, 1001));
             pp.Write(PollType.IO, 1001, 0);
             Assert.Equal(0, pp.Read(PollType.IO, 1001));
+        }
+
+        [Fact]
+        public void WriteTheControllerDoesNotTakeThrows()
+        {
+            sdk.Controller.Dispose();
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => pp.Write(PollType.D, 3, 1));
+            }
+            finally
+            {
+                sdk.Controller = new RobotController();
+            }
+        }
+
+        [Fact]
+        public void ReplyToAnotherCommandIsPassedOverForTheRightOne()
+        {
+            using (UdpClient controller = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), RobotController.Port)))
+            {
+                Task.Run(() =>
+                {
+                    IPEndPoint sender = null;
+                    byte[] reply = new byte[20];
+                    Array.Copy(controller.Receive(ref sender), reply, 6);
+                    reply[11] = 8;
+                    reply[19] = 42;
+                    byte[] other = (byte[])reply.Clone();
+                    other[1]++;
+                    controller.Send(other, other.Length, sender);
+                    controller.Send(reply, reply.Length, sender);
+                });
+                int value;
+                Assert.Equal(0, new ZalleVo(true, "127.0.0.2", "127.0.0.1").YppGetVarData(4, 1, out value));
+                Assert.Equal(42, value);
+            }
         }
 
         [Fact]

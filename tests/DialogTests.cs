@@ -212,6 +212,17 @@ namespace Tests
             Press(dialog, '\r');
             Assert.Equal(DialogResult.OK, Closed(result));
             Assert.Equal(top + "\\NEW.JBI", dialog.FileName);
+
+            // A tap on OK takes the focus from the name box first.
+            dialog = Dialog(top, out result);
+            name = dialog.Controls["comboFileName"];
+            Control ok = dialog.Controls["btnOK"];
+            dialog.Invoke((Action)(() => name.Text = "OTHER.JBI"));
+            dialog.Invoke((Action)(() => ok.Focus()));
+            Sdk.Eventually(() => (bool)dialog.Invoke((Func<bool>)(() => ok.Focused)));
+            Click(dialog, "btnOK");
+            Assert.Equal(DialogResult.OK, Closed(result));
+            Assert.Equal(top + "\\OTHER.JBI", dialog.FileName);
         }
 
         [Fact]
@@ -248,6 +259,11 @@ namespace Tests
             Press(dialog, '\r');
             Assert.Equal(DialogResult.OK, Closed(result));
             Assert.Equal(top + "\\KEYED.JBI", dialog.FileName);
+
+            // A disposed dialog no longer waits for the keypad's answers.
+            ui.Invoke((Action)dialog.Dispose);
+            Delegate waiting = (Delegate)typeof(FileDialogPP).GetField("ReceivedKeypadRet", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.DoesNotContain(dialog, (waiting == null ? new Delegate[0] : waiting.GetInvocationList()).Select(d => d.Target));
         }
     }
 }

@@ -68,6 +68,14 @@ namespace Tests
             Assert.Equal(-1, again.SwitchLevel(UserLevel.Level.Programmer, "11111111"));
             Assert.Equal(0, again.SwitchLevel(UserLevel.Level.Programmer, "12345678"));
             Assert.Equal(0, again.SwitchLevel(UserLevel.Level.Manager, "87654321"));
+
+            // The entry need not be the file's last line; the lines after it stay.
+            user = DefaultPasswords(out file);
+            File.AppendAllText(file, "NEXT" + Environment.NewLine);
+            user.SwitchLevel(UserLevel.Level.Manager, "99999999");
+            Assert.Equal(0, user.ChangePwd(UserLevel.Level.Programmer, "12345678"));
+            Assert.Equal(0, new UserLevel(file).SwitchLevel(UserLevel.Level.Programmer, "12345678"));
+            Assert.EndsWith(Environment.NewLine + "NEXT" + Environment.NewLine, File.ReadAllText(file));
         }
 
         [Fact]

@@ -169,11 +169,15 @@ namespace Tests
         [Fact]
         public void CloseFormRequestClosesTheFormOnItsOwnThread()
         {
-            FormBase form = new FormBase();
+            FormBase form = new FormBase(), second = new FormBase();
+            // Closing the first form asks, on its own thread, to close the second one as well.
+            form.FormClosing += (sender, e) => input.CloseFormRequest(second);
             Thread ui = Sdk.ShowOnOwnThread(form, f => Application.Run(f));
+            Thread secondUi = Sdk.ShowOnOwnThread(second, f => Application.Run(f));
             input.CloseFormRequest(form);
             Assert.True(ui.Join(2000));
             Assert.True(form.IsDisposed);
+            Assert.True(secondUi.Join(2000));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Tests
     /// </summary>
     public class Sdk
     {
-        public readonly RobotController Controller = new RobotController();
+        public RobotController Controller = new RobotController();
         public readonly PendantHost Host = new PendantHost();
         public readonly Form MainForm = new Form();
         public readonly List<LicenseCheckEventArgs> Licence = new List<LicenseCheckEventArgs>();

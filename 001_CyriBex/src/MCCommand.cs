@@ -48,7 +48,7 @@ namespace CyriBex
 		{
 			int Result = -1;
 			Receive=null;
-			// A new UDP object is built for every exchange and dropped afterwards.
+			// A new UDP object is built for every exchange and closed afterwards.
 			Initialize();
 
 			try
@@ -68,6 +68,7 @@ namespace CyriBex
 			}
 			catch{Receive=null;Result=-1;}
 			
+			_UDP.Close();
 			_UDP=null;
 			return Result;
 		}

@@ -58,13 +58,12 @@ namespace CyriBex
         this._SO.workSocket.Poll(500000, SelectMode.SelectRead);
         if (this._SO.workSocket.Available > 0)
         {
+          // The socket stays open, so a reply that does not match can be followed by another
+          // read; Close ends the exchange.
           this._SO.workSocket.ReceiveFrom(this._SO.buffer, ref endPoint);
-          this._SO.workSocket.Shutdown(SocketShutdown.Both);
-          this._SO.workSocket.Close();
-          this._UDPClient.Close();
         }
         // Returns the whole 1024-byte buffer whatever the reply length; with no reply it is all
-        // zeros and the sockets stay open.
+        // zeros.
         return this._SO.buffer;
       }
       catch (Exception ex)
@@ -75,6 +74,11 @@ namespace CyriBex
         int num = (int)MessageBox.Show(ex.ToString());
         return (byte[])null;
       }
+    }
+
+    public void Close()
+    {
+      this._UDPClient.Close();
     }
   }
 }

@@ -65,6 +65,7 @@ namespace NorbeVel.PP_SDK
             {
                 components.Dispose();
             }
+            ReceivedKeypadRet -= new ReceivedKeypadRetDelegate(this.ReceivedKeypadRet_Handler);
             base.Dispose(disposing);
         }
 
@@ -220,9 +221,8 @@ namespace NorbeVel.PP_SDK
                 else
                     tmp = value.Substring(pos + 1);
 
-                if (listDirContent.Items.Contains(new ListViewItem(tmp))) {
-                    pos = listDirContent.Items.IndexOf(new ListViewItem(tmp));
-                    listDirContent.Items[pos].Selected = true;
+                foreach (ListViewItem item in listDirContent.Items) {
+                    if (item.Text == tmp) item.Selected = true;
                 }
 
                 m_curFile = tmp;
@@ -313,8 +313,8 @@ namespace NorbeVel.PP_SDK
 
         protected virtual void btnOK_Click(object sender, EventArgs e)
         {
-            // if entry in filename combo box
-            if (comboFileName.Focused) {
+            // if entry in filename combo box (a tap on OK takes the focus from it first)
+            if (comboFileName.Focused || btnOK.Focused) {
                 if (comboFileName.Text != "") {
                     m_curFile = comboFileName.Text;
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using NorbeVel.PP_SDK;
 
@@ -156,10 +157,14 @@ namespace NorbeVel.PP_SDK
         /// <returns> A List of the polled values requested by the given instance of an app entity, PollType and adress.</returns>  
         public List<StateInfo> GetPollResults(PollDelegate caller)
         {
-            for (int i = 0; i < m_callbackList.Count; i++)
+            // The poller refills the list while the callbacks it started may read it.
+            lock (m_callbackList)
             {
-                if (m_callbackList[i].del == caller)
-                    return m_callbackList[i].state;
+                for (int i = 0; i < m_callbackList.Count; i++)
+                {
+                    if (m_callbackList[i].del == caller)
+                        return m_callbackList[i].state;
+                }
             }
 
             return null;
@@ -309,7 +314,8 @@ namespace NorbeVel.PP_SDK
         {
             // The result list is rebuilt every cycle and only holds delegates that had at least
             // one changed value in this pass; GetPollResults returns null for the others.
-            m_callbackList.Clear();
+            lock (m_callbackList)
+                m_callbackList.Clear();
 
             int start = 0;
             bool getNewStateList = false;
@@ -361,7 +367,8 @@ namespace NorbeVel.PP_SDK
                         CallBackListElem CBElem = new CallBackListElem();
                         CBElem.del = tempList[start].del;
                         CBElem.state = new List<StateInfo>(states);
-                        m_callbackList.Add(CBElem);
+                        lock (m_callbackList)
+                            m_callbackList.Add(CBElem);
                         if (null != tempList[start].del)
                         {
                             // Each notified delegate runs on its own new thread, and refreshThread
@@ -386,18 +393,21 @@ namespace NorbeVel.PP_SDK
         /// </summary>
         private void KillDyingForms()
         {
-            // The lock is held while each form is invoked, so CloseFormRequest calls from other
-            // threads wait until all pending forms have been handled.
+            // The pending forms are taken under the lock and closed after it is released, so a
+            // CloseFormRequest on a form's UI thread during a close does not wait on the poller;
+            // a form it adds is closed in the next cycle.
+            List<FormBase> dyingForms;
             lock (m_objClosingLock)
             {
-                foreach (FormBase ff in m_FormsToCloseList)
-                {
-                    FormClose_delegate fcd = new FormClose_delegate(ff.Close);
-                    // Invoke marshals the close onto the form's UI thread and blocks the poller
-                    // until it returns.
-                    ff.Invoke(fcd);
-                }
+                dyingForms = new List<FormBase>(m_FormsToCloseList);
                 m_FormsToCloseList.Clear();
+            }
+            foreach (FormBase ff in dyingForms)
+            {
+                FormClose_delegate fcd = new FormClose_delegate(ff.Close);
+                // Invoke marshals the close onto the form's UI thread and blocks the poller
+                // until it returns.
+                ff.Invoke(fcd);
             }
         }
 
@@ -411,15 +421,15 @@ namespace NorbeVel.PP_SDK
         /// <returns>Clear criterion which object is "greater" than the other </returns>
         private int SortOnHdl(ListElem a, ListElem b)
         {
-            // Entries are ordered by delegate hash code only, so runs of the same delegate end up
-            // adjacent; the order between delegates carries no meaning.
+            // Entries are ordered by delegate hash code, then target object and method, so runs
+            // of the same delegate end up adjacent; the order between delegates carries no meaning.
             if (a.del == b.del)
             {
                 return 0;
             }
 
-            // Two different delegates with equal hash codes fall through to the last branch, which
-            // is not a valid comparison result for the sort.
+            // Different delegates can share a hash code (the delegate type's, on some runtimes);
+            // the last branch orders those by target object and method.
             if (a.del.GetHashCode() > b.del.GetHashCode())
             {
                 return 1;
@@ -430,8 +440,10 @@ namespace NorbeVel.PP_SDK
             }
             else
             {
-                /*This return value should never be passed and it's just an indicator, that there is something wrong with the function!*/
-                return -666;
+                int byTarget = RuntimeHelpers.GetHashCode(a.del.Target).CompareTo(RuntimeHelpers.GetHashCode(b.del.Target));
+                if (byTarget != 0)
+                    return byTarget;
+                return a.del.Method.MethodHandle.Value.ToInt64().CompareTo(b.del.Method.MethodHandle.Value.ToInt64());
             }
         }
 
@@ -824,8 +836,7 @@ namespace NorbeVel.PP_SDK
             if (recvData.code != (int)MsgCodes.STATUS_CMD)
                 throw new ArgumentException ("\nThis Function can only handle STATUS_CMD-Data.");
 
-            // text keeps its value between the three blocks, so an unknown mode code in a later
-            // block reuses the text of an earlier block, or stays empty.
+            // An unknown mode code gives an empty text.
             string text = "";
 
             //Security Ch2
@@ -871,7 +882,7 @@ namespace NorbeVel.PP_SDK
                     case (int)CycModeCH2.AUTO: text = "CycCh2Auto."; break;
                     case (int)CycModeCH2.CYCLE: text = "CycCh2Cycle."; break;
                     case (int)CycModeCH2.STEP: text = "CycCh2Step."; break;
-                    default: break;
+                    default: text = ""; break;
                 }
 
                 GEDCycCh2.text = text;
@@ -897,7 +908,7 @@ namespace NorbeVel.PP_SDK
                     case (int)LocALocBCodes.AUTO_CALL_B: text = "Ch2Teach."; break;
                     case (int)LocALocBCodes.TEACH_PLAY_B: text = "Ch2Teach."; break;
                     case (int)LocALocBCodes.TEACH_CALL_B: text = "Ch2Teach."; break;
-                    default: break;
+                    default: text = ""; break;
                                 
                 }
 

@@ -205,7 +205,8 @@ namespace NorbeVel.PP_SDK
                         break;
                 }
                 // Icons are loaded from embedded resources in this assembly, so the .bmp files
-                // must stay embedded under these names.
+                // must stay embedded under these names. The previous call's image is released.
+                if (m_exemplar.picIcon.Image != null) m_exemplar.picIcon.Image.Dispose();
                 m_exemplar.picIcon.Image = new Bitmap(assembly.GetManifestResourceStream(picFileName));
                 // The call order sets the stacking order: lblWithIcon ends on top and lblText
                 // stays behind, so the leftover empty lblText cannot cover the icon.

@@ -298,6 +298,7 @@ namespace NorbeVel.PP_SDK
 
 		public void Write(PollType type, uint index, float value)
 		{
+			int result = 0;
 			lock (m_lock)
 			{
 				switch (type)
@@ -317,7 +318,7 @@ namespace NorbeVel.PP_SDK
 						{
 							// (int) drops the fraction, so 3.7 is stored as 3, and -3.7 as -3. R
 							// variables go as the float's bit pattern, the way Read reads them back.
-							robot.YppSetVarData((ushort)type, (ushort)index, type == PollType.R
+							result = robot.YppSetVarData((ushort)type, (ushort)index, type == PollType.R
 								? BitConverter.ToInt32(BitConverter.GetBytes(value), 0) : (int)value);
 						}
 						else
@@ -329,7 +330,7 @@ namespace NorbeVel.PP_SDK
 					case PollType.IO:
 						if (IsValidValue(PollType.IO, value))
 						{
-							robot.YppWriteIO(index, (uint)value);
+							result = robot.YppWriteIO(index, (uint)value);
 						}
 						else
 						{
@@ -340,6 +341,13 @@ namespace NorbeVel.PP_SDK
 					default:
 						throw new NotSupportedException(String.Format("Setting of {0} not supported.",
 							type));
+				}
+
+				if (result != 0)
+				{
+					throw new System.InvalidOperationException("Writing of " + type.ToString()
+						+ "[" + index.ToString() + "] failed (returned " + result.ToString()
+						+ ").");
 				}
 			} //lock
 		}
@@ -522,6 +530,10 @@ namespace NorbeVel.PP_SDK
 					}
 				
 					result = robot.YppRefreshFileList(2);
+					if (result != 0)
+					{
+						throw new System.InvalidOperationException("YppRefreshFileList failed!"); 
+					}
 					int nJBR = robot.YppGetFileCount();
 					string[] jobsJBR = new string[nJBR];
 					for (int i=0; i<nJBR; i++)
@@ -2011,6 +2023,7 @@ namespace NorbeVel.PP_SDK
 			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
 			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
+			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
 		public void SendAutoStatusConfig(uint bitMaskConfig)
@@ -2022,6 +2035,7 @@ namespace NorbeVel.PP_SDK
 			m_sendData.cbData = (uint) Marshal.SizeOf(bitMaskConfig);
 
 			SendMessageCopyDataStruct(m_sendData);
+			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
 		unsafe public void SendStatusRequest()
@@ -2034,6 +2048,7 @@ namespace NorbeVel.PP_SDK
 			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
 			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
+			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
 		unsafe public void SendVersionRequest()
@@ -2046,6 +2061,7 @@ namespace NorbeVel.PP_SDK
 			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
 			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
+			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 		
 		unsafe public void SendControlRequest()
@@ -2058,6 +2074,7 @@ namespace NorbeVel.PP_SDK
 			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
 			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
+			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
 
@@ -2079,6 +2096,7 @@ namespace NorbeVel.PP_SDK
 			m_sendData.cbData = 8;
 
 			SendMessageCopyDataStruct(m_sendData);
+			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
 		unsafe public void SendKeypadActivation(ushort type, ushort maxLen, string preset)
@@ -2111,6 +2129,7 @@ namespace NorbeVel.PP_SDK
 			*wp = 0;		// string termination
 
 			SendMessageCopyDataStruct(m_sendData);
+			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
 

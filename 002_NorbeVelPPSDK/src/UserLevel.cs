@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 
 namespace NorbeVel.PP_SDK
@@ -66,7 +67,7 @@ namespace NorbeVel.PP_SDK
                     break;
 
                 case Level.Maker: 
-                    if (pwd == m_pwdMaker) 
+                    if (m_pwdMaker != null && pwd == m_pwdMaker) 
                     {
                         m_curLevel = Level.Maker;
                     }
@@ -140,8 +141,13 @@ namespace NorbeVel.PP_SDK
                 while ((line = sr.ReadLine()) != null) {
                     if (line != "")
                         if (line.StartsWith(m_pwIdentifier)) {
-                            // Set the stream to the beginning of the current line
-                            fs.Seek(-line.Length-2, System.IO.SeekOrigin.Current);
+                            // Set the stream to the beginning of the current line; the reader
+                            // has read ahead, so the line is looked for in the file's text
+                            fs.Seek(0, System.IO.SeekOrigin.Begin);
+                            byte[] content = new byte[fs.Length];
+                            fs.Read(content, 0, content.Length);
+                            string text = sr.CurrentEncoding.GetString(content);
+                            fs.Seek(sr.CurrentEncoding.GetByteCount(text.Substring(0, text.IndexOf(line, StringComparison.Ordinal))), System.IO.SeekOrigin.Begin);
 
                             string knownPassword;
                             if (lvl == Level.Programmer ) 
@@ -245,7 +251,8 @@ namespace NorbeVel.PP_SDK
             Maker
         }
 
-        private const string m_pwdMaker = "99.88.77";
+        // The application's setting MakerPassword; without it the Maker level cannot be reached.
+        private static readonly string m_pwdMaker = ConfigurationManager.AppSettings["MakerPassword"];
         public int passwdLength = 8;
         private const string m_pwIdentifier = @"PWD:";
 
