@@ -9,16 +9,16 @@ namespace CyriBex
   {
     private class StateObject
     {
-      public Socket workSocket = (Socket)null;
+      public Socket workSocket;
       public const int BufferSize = 1024;
-      public byte[] buffer = new byte[1024];
+      public byte[] buffer = new byte[BufferSize];
     }
 
     private UdpClient _UDPClient;
     private IPAddress _IPAddress;
     private int _SendPort;
     private int _ReceivePort;
-    private UDP.StateObject _SO;
+    private StateObject _SO;
 
     public UDP(IPAddress IPAdd, int SendPort, int ReceivePort)
     {
@@ -37,7 +37,7 @@ namespace CyriBex
         this._UDPClient.Send(send, send.Length, endPoint);
         // A fresh state object per send, so ReceiveByteArray must follow SendByteArray or _SO is
         // null.
-        this._SO = new UDP.StateObject();
+        this._SO = new StateObject();
         this._SO.workSocket = this._UDPClient.Client;
         return true;
       }
@@ -51,8 +51,7 @@ namespace CyriBex
     {
       try
       {
-        IPEndPoint ipEndPoint = new IPEndPoint(this._IPAddress, this._ReceivePort);
-        EndPoint endPoint = ipEndPoint;
+        EndPoint endPoint = new IPEndPoint(this._IPAddress, this._ReceivePort);
         // Waits at most 500000 microseconds (half a second) for data; the result is ignored, so a
         // timeout just falls through to the Available check below.
         this._SO.workSocket.Poll(500000, SelectMode.SelectRead);
@@ -71,8 +70,8 @@ namespace CyriBex
         this._SO.workSocket.Shutdown(SocketShutdown.Both);
         this._SO.workSocket.Close();
         this._UDPClient.Close();
-        int num = (int)MessageBox.Show(ex.ToString());
-        return (byte[])null;
+        MessageBox.Show(ex.ToString());
+        return null;
       }
     }
 
