@@ -1788,10 +1788,9 @@ namespace NorbeVel.PP_SDK
 					m_mainFrame.Focus();
 					break;
 				case Win32Defs.WM_ACTIVATE:
-					IntPtr filter = (IntPtr)0xffff;
 					// Low word of wParam is the activation state; zero means deactivated, so only
 					// activation brings the main form forward.
-					UInt16 WAFlags = (UInt16)((int)msg.WParam & (int)filter);
+					UInt16 WAFlags = (UInt16)((int)msg.WParam & 0xffff);
 					if (WAFlags != 0)
 					{
 						m_mainFrame.Activate();
@@ -1965,13 +1964,11 @@ namespace NorbeVel.PP_SDK
 			}
 		}
 
-		unsafe private void SendCreateCommand()
+		private void SendCreateCommand()
 		{
-			Microsoft.WindowsCE.Forms.Message m = new Microsoft.WindowsCE.Forms.Message();
-			m.Msg = Win32Defs.WM_COPYDATA;
 			m_sendData.dwData = (uint)Win32Defs.UIF2PPCommand.CREATE;
 			// hWnd header
-			IntPtr temp = new IntPtr(base.Hwnd.ToPointer());
+			IntPtr temp = base.Hwnd;
 			// The payload is this window's handle, so the host knows where to send WM_COPYDATA
 			// back. cbData is the pointer size.
 			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp));
@@ -1983,14 +1980,13 @@ namespace NorbeVel.PP_SDK
 			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
-		unsafe public void SendControlCommand()
+		public void SendControlCommand()
 		{
 			m_sendData.dwData = (uint)Win32Defs.UIF2PPCommand.CONTROL;
 			// 1, if user operations has been allowed on PP (default: 0)
-			UIntPtr temp = (UIntPtr)1;
-			IntPtr temp2 = new IntPtr(temp.ToPointer());
-			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
-			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
+			IntPtr temp = (IntPtr)1;
+			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp));
+			Marshal.StructureToPtr(temp, m_sendData.lpData, false);
 			// int : size of on/off value
 			m_sendData.cbData = (uint)Marshal.SizeOf(temp);
 
@@ -1998,13 +1994,12 @@ namespace NorbeVel.PP_SDK
 			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
-		unsafe public void SendControlCommandCustApp()
+		public void SendControlCommandCustApp()
 		{
 			m_sendData.dwData = (uint)Win32Defs.UIF2PPCommand.CONTROL;
-			UIntPtr temp = (UIntPtr)2;
-			IntPtr temp2 = new IntPtr(temp.ToPointer());
-			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
-			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
+			IntPtr temp = (IntPtr)2;
+			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp));
+			Marshal.StructureToPtr(temp, m_sendData.lpData, false);
 			// int : size of on/off value
 			m_sendData.cbData = (uint)Marshal.SizeOf(temp);
 
@@ -2013,15 +2008,14 @@ namespace NorbeVel.PP_SDK
 		}
 
 
-		unsafe public void SendCloseCommand()
+		public void SendCloseCommand()
 		{
 			m_sendData.dwData = (uint)Win32Defs.UIF2PPCommand.CLOSE;
 			// zero data
 			m_sendData.cbData = 0;
-			IntPtr temp = (IntPtr)0;
-			IntPtr temp2 = new IntPtr(temp.ToPointer());
-			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
-			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
+			IntPtr temp = IntPtr.Zero;
+			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp));
+			Marshal.StructureToPtr(temp, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
 			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
@@ -2038,41 +2032,38 @@ namespace NorbeVel.PP_SDK
 			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
-		unsafe public void SendStatusRequest()
+		public void SendStatusRequest()
 		{
 			m_sendData.dwData = (uint)Win32Defs.UIF2PPCommand.STATUS_REQUEST;
 			// zero data
 			m_sendData.cbData = 0;
-			IntPtr temp = (IntPtr)0;
-			IntPtr temp2 = new IntPtr(temp.ToPointer());
-			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
-			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
+			IntPtr temp = IntPtr.Zero;
+			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp));
+			Marshal.StructureToPtr(temp, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
 			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 
-		unsafe public void SendVersionRequest()
+		public void SendVersionRequest()
 		{
 			m_sendData.dwData = (uint)Win32Defs.UIF2PPCommand.VERSION_REQUEST;
 			// zero data
 			m_sendData.cbData = 0;
-			IntPtr temp = (IntPtr)0;
-			IntPtr temp2 = new IntPtr(temp.ToPointer());
-			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
-			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
+			IntPtr temp = IntPtr.Zero;
+			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp));
+			Marshal.StructureToPtr(temp, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
 			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
 		
-		unsafe public void SendControlRequest()
+		public void SendControlRequest()
 		{
 			m_sendData.dwData = (uint)Win32Defs.UIF2PPCommand.CONTROL_REQUEST;
 			// zero data
 			m_sendData.cbData = 0;
-			IntPtr temp = (IntPtr)0;
-			IntPtr temp2 = new IntPtr(temp.ToPointer());
-			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp2));
-			Marshal.StructureToPtr(temp2, m_sendData.lpData, false);
+			IntPtr temp = IntPtr.Zero;
+			m_sendData.lpData = Marshal.AllocHGlobal(Marshal.SizeOf(temp));
+			Marshal.StructureToPtr(temp, m_sendData.lpData, false);
 			SendMessageCopyDataStruct(m_sendData);
 			Marshal.FreeHGlobal(m_sendData.lpData);
 		}
