@@ -19,7 +19,7 @@ namespace NorbeVel.PP_SDK
         protected const string OK_TEXT_DEFAULT = "OK";
 
         #region Keypad related objects
-        private const uint KEYPAD_RET_CODE = 0x20000;
+        private const uint KEYPAD_RET_CODE = (uint)MsgCodes.ERR_MSG_SAO_CMD;
         private const ushort KEYPAD_TYPE_TEXT = 2;
 
         public static event KeypadActivationDelegate KeypadInputRequest;
@@ -437,7 +437,6 @@ namespace NorbeVel.PP_SDK
 
         private void comboFilter_KeyPress(Object sender, KeyPressEventArgs e)
         {
-            Keys key = (Keys)e.KeyChar;
             FileDialogPP_KeyPress(sender, e);
             return;
         }
@@ -461,7 +460,7 @@ namespace NorbeVel.PP_SDK
         private void ReadDirectory(string dir, string selectedItemName)
         {            
             ListViewItem item;
-            string MyFilter;
+            string dirItemText;
             int index;
 
             m_curDir = dir;
@@ -476,8 +475,8 @@ namespace NorbeVel.PP_SDK
             Array.Sort<DirectoryInfo>(pdi, SortInfoAlphabet);
             foreach (DirectoryInfo di in pdi)
             {
-                MyFilter = @"\" + di.Name.ToUpper();
-                item = new ListViewItem(MyFilter);
+                dirItemText = @"\" + di.Name.ToUpper();
+                item = new ListViewItem(dirItemText);
                 listDirContent.Items.Add(item);
                 if (item.Text == selectedItemName.ToUpper()) {
                     index = listDirContent.Items.IndexOf(item);

@@ -329,8 +329,7 @@ namespace NorbeVel.PP_SDK
             {
                 if (tempList[i].send == true)
                 {
-                    ListElem lTemp = new ListElem(0);
-                    lTemp = tempList[i];
+                    ListElem lTemp = tempList[i];
                     lTemp.send = false;
                     tempList[i] = lTemp;
                     getNewStateList = true;

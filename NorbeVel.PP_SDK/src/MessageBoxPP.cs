@@ -170,7 +170,6 @@ namespace NorbeVel.PP_SDK
         public static DialogResult Show(string text, string caption, 
             MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defBtn)
         {
-            DialogResult result = DialogResult.Cancel;  // the dialog result of the pressed button
             if (m_exemplar == null) m_exemplar = new MessageBoxPP();  // create an instance of MessageBoxPP
             m_exemplar.Text = caption;
             // Question gets no picture, so it is laid out exactly like None.
@@ -333,8 +332,7 @@ namespace NorbeVel.PP_SDK
                     break;
             }
             // The result is whatever DialogResult the pressed button's handler set before Close.
-            result = m_exemplar.ShowDialog();  // waits until any button is pressed
-            return result;
+            return m_exemplar.ShowDialog();  // waits until any button is pressed
         }
         protected MessageBoxPP()  // Singleton. Only Show can create an instance.
         {
